@@ -102,8 +102,8 @@ namespace GalnoTra
 			if(m_pEditions.Count != pEdition.Count)
 				return false;
 
-			// mFlag is reset for every inner item, so only the last inner comparison of the last
-			// outer item decides the result when no menu names conflict.
+			// mFlag tells whether the outer item found its id among the inner items; an item
+			// with no id match makes the lists unequal.
 			Boolean mFlag = true;
 			foreach(Editions mEditions in m_pEditions) {
 				foreach(Editions editions in pEdition) {
@@ -116,6 +116,8 @@ namespace GalnoTra
 						mFlag = false;
 					}
 				}
+				if(!mFlag)
+					return false;
 			}
 			return mFlag;
 		}
@@ -174,9 +176,11 @@ namespace GalnoTra
 			if(m_pSKUs.Count != pSKU.Count)
 				return false;
 			
-			// Items with no matching pEditionId are ignored rather than failing. Because counts
-			// are equal, only a differing menu name on a shared id returns false.
+			// An item with no matching pEditionId, or a differing menu name on a shared id,
+			// makes the lists unequal.
 			foreach(SKUs mSKUs in m_pSKUs) {
+				if(!pSKU.Any(sku => sku.pEditionId == mSKUs.pEditionId))
+					return false;
 				foreach(SKUs sku in pSKU) {
 					if(mSKUs.pEditionId == sku.pEditionId) {
 						if(mSKUs.pMenuName != sku.pMenuName)
@@ -327,9 +331,8 @@ namespace GalnoTra
 			Boolean compareSkuResult = compareSKUs(pDevInfo.m_pSKUs);
 			Boolean compareExtManifestResult = compareExtManifest(pDevInfo.m_pExtManifest);
 
-			// HomeDir is compared but m_pIsAutoInstall is not, although replaceContent copies
-			// both.
 			return ((m_pHomeDir == pDevInfo.m_pHomeDir) && 
+					(m_pIsAutoInstall == pDevInfo.m_pIsAutoInstall) &&
 					(compareSkuResult == true) && 
 					(compareEditionResult == true) && 
 					(compareExtManifestResult == true)) ?

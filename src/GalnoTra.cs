@@ -187,6 +187,7 @@ namespace GalnoTra
                                         pReader.Read(); // end element
                                         pReader.Read(); // <Edition..> || </Editions>
                                     }
+                                    pReader.Read(); // past </Editions>
                                 }
                                 else if (pReader.Name == "SKUs")
                                 {
@@ -226,6 +227,7 @@ namespace GalnoTra
                                         pReader.Read(); // end element
                                         pReader.Read(); // <SKU..> || </SKUs>
                                     }
+                                    pReader.Read(); // past </SKUs>
                                 }
                                 else if (pReader.Name == "ExternalManifest")
                                 {
