@@ -437,7 +437,10 @@ namespace GalnoTra
 			if(m_pSubProductList.Count != pSubProdList.Count)
 				return false;
 
+			// A sub-product with no name match on the other side makes the lists unequal.
 			foreach(SubProduct mSubProduct in m_pSubProductList){
+				if(!pSubProdList.Any(subProduct => subProduct.pName == mSubProduct.pName))
+					return false;
 				foreach(SubProduct subProduct in pSubProdList){
 					if(mSubProduct.pName == subProduct.pName) {
 						if(!(mSubProduct.pCaption == subProduct.pCaption &&
@@ -480,11 +483,9 @@ namespace GalnoTra
 				foreach(SubProduct mSubProdList in m_pSubProductList) {
 					mFlag = false;
 					foreach(SubProduct subProduct in pSubProdList) {
-						// Survivors are matched by caption and image rather than by name. An
-						// existing sub-product whose caption changed is kept next to its
-						// replacement.
-						if(mSubProdList.pCaption == subProduct.pCaption &&
-							mSubProdList.pSPNGN == subProduct.pSPNGN) {
+						// Survivors are the existing sub-products whose name the incoming list
+						// does not hold.
+						if(mSubProdList.pName == subProduct.pName) {
 							mFlag = true;
 							break;
 						}

@@ -557,9 +557,7 @@ namespace GalnoTra
                         String pName = pReader.GetAttribute("name");
                         String pCaption = pReader.GetAttribute("caption");
                         String pNavi = pReader.GetAttribute("navigate");
-                        // Inactive opacity is not read from the file; every product gets "0.6",
-                        // which writeProdData then writes out.
-                        String pInactiveOpacity = "0.6";
+                        String pInactiveOpacity = pReader.GetAttribute("inactive_opacity");
                         BitmapState pSBM;
                         PNGState pSPNGN;
                         pSPNGN = new PNGState();
@@ -576,14 +574,27 @@ namespace GalnoTra
                             {
                                 switch (pReader.Name)
                                 {
-                                    // Any bitmap state element makes the whole read fail with
-                                    // false; only PNG-based layouts are accepted.
                                     case "SBMN":
                                     case "SBMO":
                                     case "SBMD":
                                     case "SBMDS":
                                     case "SBMM":
-                                        return false;
+                                        // Reads the text node inside the bitmap state element into
+                                        // its field, then moves past it.
+                                        String pState = pReader.Name;
+                                        pReader.Read();
+                                        if (pState == "SBMN")
+                                            pSBM.pSBMN = pReader.Value;
+                                        else if (pState == "SBMO")
+                                            pSBM.pSBMO = pReader.Value;
+                                        else if (pState == "SBMD")
+                                            pSBM.pSBMD = pReader.Value;
+                                        else if (pState == "SBMDS")
+                                            pSBM.pSBMDS = pReader.Value;
+                                        else
+                                            pSBM.pSBMM = pReader.Value;
+                                        pReader.Read();
+                                        break;
                                     case "SPNGN":
                                         // Reads the text node inside SPNGN, then moves past it.
                                         pReader.Read();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -92,6 +93,102 @@ namespace GalnoTra.Tests
             Assert.False(pLocal.detailedCompare(Device("true", new[] { "3", "2" }, new[] { "1", "2" })));
             Assert.False(pLocal.detailedCompare(Device("true", new[] { "1", "2" }, new[] { "1", "3" })));
             Assert.False(pLocal.detailedCompare(Device("false", new[] { "1", "2" }, new[] { "1", "2" })));
+        }
+
+        private static readonly string[] mLocalProducts = {
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?>",
+            "<PRODUCTS>",
+            "  <!-- buttons -->",
+            "    <PRODUCTBTNDATA name=\"pad\" caption=\"Pad\" navigate=\"pad.xml\" inactive_opacity=\"0.4\">",
+            "      <SPNGN>pad.png</SPNGN>",
+            "      <SUBPRODUCT name=\"k_wired\" caption=\"Wired\">",
+            "        <SPNGN>wired.png</SPNGN>",
+            "      </SUBPRODUCT>",
+            "      <SUBPRODUCT name=\"k_air\" caption=\"Air\">",
+            "        <SPNGN>air.png</SPNGN>",
+            "      </SUBPRODUCT>",
+            "    </PRODUCTBTNDATA>",
+            "    <PRODUCTBTNDATA name=\"mouse\" caption=\"Mouse\" navigate=\"mouse.xml\" inactive_opacity=\"0.5\">",
+            "      <SBMN>n.bmp</SBMN>",
+            "      <SBMO>o.bmp</SBMO>",
+            "      <SBMD>d.bmp</SBMD>",
+            "      <SBMDS>ds.bmp</SBMDS>",
+            "      <SBMM>m.bmp</SBMM>",
+            "    </PRODUCTBTNDATA>",
+            "  <SETTINGS skin=\"dark\" />",
+            "</PRODUCTS>" };
+
+        [Fact]
+        public void ProductsMergeTakesPackageButtonsAndKeepsOuterLines()
+        {
+            File.WriteAllLines(mMerger.PRODUCT_PATH + "Products.xml", mLocalProducts);
+            File.WriteAllLines(mPackage + "\\UIXml\\Products.xml", new[] {
+                "<PRODUCTS>",
+                "  <PRODUCTBTNDATA name=\"pad\" caption=\"Game Pad\" navigate=\"pad.xml\" inactive_opacity=\"0.7\">",
+                "    <SPNGN>pad2.png</SPNGN>",
+                "    <SUBPRODUCT name=\"k_wired\" caption=\"Wired USB\">",
+                "      <SPNGN>wired.png</SPNGN>",
+                "    </SUBPRODUCT>",
+                "  </PRODUCTBTNDATA>",
+                "  <PRODUCTBTNDATA name=\"mouse\" caption=\"Mouse\" navigate=\"mouse.xml\" inactive_opacity=\"0.5\">",
+                "    <SBMN>n2.bmp</SBMN><SBMO>o.bmp</SBMO><SBMD>d.bmp</SBMD><SBMDS>ds.bmp</SBMDS><SBMM>m.bmp</SBMM>",
+                "  </PRODUCTBTNDATA>",
+                "  <PRODUCTBTNDATA name=\"wheel\" caption=\"Wheel\" navigate=\"wheel.xml\" inactive_opacity=\"0.8\">",
+                "    <SPNGN>wheel.png</SPNGN>",
+                "  </PRODUCTBTNDATA>",
+                "</PRODUCTS>" });
+
+            mMerger.DoFormatProductsXML(mPackage);
+
+            Assert.Equal(new[] {
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?>",
+                "<PRODUCTS>",
+                "  <!-- buttons -->",
+                "    <PRODUCTBTNDATA name=\"pad\" caption=\"Game Pad\" navigate=\"pad.xml\" inactive_opacity=\"0.7\">",
+                "      <SPNGN>pad2.png</SPNGN>",
+                "      <SUBPRODUCT name=\"k_wired\" caption=\"Wired USB\">",
+                "        <SPNGN>wired.png</SPNGN>",
+                "      </SUBPRODUCT>",
+                "      <SUBPRODUCT name=\"k_air\" caption=\"Air\">",
+                "        <SPNGN>air.png</SPNGN>",
+                "      </SUBPRODUCT>",
+                "    </PRODUCTBTNDATA>",
+                "    <PRODUCTBTNDATA name=\"mouse\" caption=\"Mouse\" navigate=\"mouse.xml\" inactive_opacity=\"0.5\">",
+                "      <SBMN>n2.bmp</SBMN>",
+                "      <SBMO>o.bmp</SBMO>",
+                "      <SBMD>d.bmp</SBMD>",
+                "      <SBMDS>ds.bmp</SBMDS>",
+                "      <SBMM>m.bmp</SBMM>",
+                "    </PRODUCTBTNDATA>",
+                "    <PRODUCTBTNDATA name=\"wheel\" caption=\"Wheel\" navigate=\"wheel.xml\" inactive_opacity=\"0.8\">",
+                "      <SPNGN>wheel.png</SPNGN>",
+                "    </PRODUCTBTNDATA>",
+                "  <SETTINGS skin=\"dark\" />",
+                "</PRODUCTS>" }, File.ReadAllLines(mMerger.PRODUCT_PATH + "Products.xml"));
+        }
+
+        [Fact]
+        public void ProductsMergeLeavesLocalFileWhenPackageDoesNotParse()
+        {
+            File.WriteAllLines(mMerger.PRODUCT_PATH + "Products.xml", mLocalProducts);
+            File.WriteAllText(mPackage + "\\UIXml\\Products.xml",
+                "<PRODUCTS><PRODUCTBTNDATA name=\"wheel\"><SPNGN>wheel.png</SPNGN></PRODUCTS>");
+
+            mMerger.DoFormatProductsXML(mPackage);
+
+            Assert.Equal(mLocalProducts, File.ReadAllLines(mMerger.PRODUCT_PATH + "Products.xml"));
+        }
+
+        [Fact]
+        public void SubProductCompareSeesUnmatchedNames()
+        {
+            ProductData pLocal = new ProductData("pad", "Pad", "pad.xml", "0.4", new PNGState { pSPNGN = "pad.png" });
+            pLocal.setSubProductList(new List<SubProduct> {
+                new SubProduct { pName = "a", pCaption = "A" }, new SubProduct { pName = "b", pCaption = "B" } });
+            Assert.True(pLocal.detailedSubProdCompare(new List<SubProduct> {
+                new SubProduct { pName = "b", pCaption = "B" }, new SubProduct { pName = "a", pCaption = "A" } }));
+            Assert.False(pLocal.detailedSubProdCompare(new List<SubProduct> {
+                new SubProduct { pName = "a", pCaption = "A" }, new SubProduct { pName = "c", pCaption = "C" } }));
         }
 
         [Fact]
