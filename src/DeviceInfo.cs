@@ -255,17 +255,15 @@ namespace GalnoTra
 				foreach(ExternalManifest m_ExtManifest in pExtManifest) {
 					if(mExtManifest.m_pManifestName == m_ExtManifest.m_pManifestName) {
 						mFlag = true;
-						// m_pFileNames is only created by setFileNames, so a manifest that never
-						// received a file name has a null list and this access throws.
 						if(mExtManifest.m_pFileNames.Count != m_ExtManifest.m_pFileNames.Count) {
 							mFlag = false;
 							return mFlag;
 						}
 						
-						// Files are checked one way only after the counts are found equal.
-						// Duplicates can therefore hide a difference: {a,a} against {a,b} passes.
+						// With equal counts, every file name must occur as often on both sides, so
+						// {a,a} against {a,b} differs.
 						IEnumerable<String> mDiff = mExtManifest.
-							m_pFileNames.Where(a => !m_ExtManifest.m_pFileNames.Contains(a));
+							m_pFileNames.Where(a => mExtManifest.m_pFileNames.Count(b => b == a) != m_ExtManifest.m_pFileNames.Count(b => b == a));
 						if(mDiff.Count() > 0) {
 							mFlag = false;
 							return mFlag;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using System.Security;
 using System.IO;
 
 namespace GalnoTra
@@ -236,6 +237,8 @@ namespace GalnoTra
                                     ExternalManifest pExtManifest;
                                     pCNode = "";
                                     pExtManifest = new ExternalManifest();
+                                    // A manifest with no LocalFile still gets an empty file list.
+                                    pExtManifest.m_pFileNames = new List<String>();
                                     if (pReader.Name == "ManifestName")
                                     {
                                         pCNode = pReader.Name;
@@ -528,8 +531,9 @@ namespace GalnoTra
                 }
                 catch (Exception)
                 {
-                    // If the replace fails the local DeviceInfo.xml is deleted.
-                    File.Delete(DEVICEINFO_PATH + DEVICEINFOPACKAGE_FILE);
+                    // If the replace fails the temporary file is deleted and the local
+                    // DeviceInfo.xml is left as it was.
+                    File.Delete(DEVICEINFO_PATH + DEVICEINFOTMP_FILE);
                 }
             }
         }
@@ -759,10 +763,11 @@ namespace GalnoTra
         /// <returns></returns>
         public bool  xmlProdDataSerialization(List<ProductData> pList)
         {
+            StreamWriter pProdLocTmpSWriter = null;
             try
             {
                 // Output goes to the temporary file, which replaces Products.xml afterwards.
-                StreamWriter pProdLocTmpSWriter = new StreamWriter(PRODUCT_PATH + PRODUCTTMP_FILE);
+                pProdLocTmpSWriter = new StreamWriter(PRODUCT_PATH + PRODUCTTMP_FILE);
                 using (StreamReader pProdPackSReader = new StreamReader(PRODUCT_PATH + PRODUCTSPACKAGE_FILE))
                 {
                     String pLine;
@@ -801,6 +806,8 @@ namespace GalnoTra
             }
             catch (Exception)
             {
+                if (pProdLocTmpSWriter != null)
+                    pProdLocTmpSWriter.Close();
                 return false;
             }
             return true;
@@ -822,13 +829,12 @@ namespace GalnoTra
             {
                 foreach (ProductData pPItem in pList)
                 {
-                    // Lines are built as text, so names and captions go into the file as they are,
-                    // without XML escaping.
+                    // Lines are built as text, so every value is XML-escaped as it goes in.
                     pNode = "    <PRODUCTBTNDATA ";
-                    pNode += ("name=\"" + pPItem.m_pName + "\" ");
-                    pNode += ("caption=\"" + pPItem.m_pCaption + "\" ");
-                    pNode += ("navigate=\"" + pPItem.m_pNavigate + "\" ");
-                    pNode += ("inactive_opacity=\"" + pPItem.m_pInactiveOpacity + "\">");
+                    pNode += ("name=\"" + SecurityElement.Escape(pPItem.m_pName) + "\" ");
+                    pNode += ("caption=\"" + SecurityElement.Escape(pPItem.m_pCaption) + "\" ");
+                    pNode += ("navigate=\"" + SecurityElement.Escape(pPItem.m_pNavigate) + "\" ");
+                    pNode += ("inactive_opacity=\"" + SecurityElement.Escape(pPItem.m_pInactiveOpacity) + "\">");
                     pProdLocTmpSWriter.WriteLine(pNode);
                     pBitmapEmpty = pPItem.m_pBitmapState.isNull();
                     pPNGEmpty = pPItem.m_pPNGState.isNull();
@@ -840,35 +846,35 @@ namespace GalnoTra
                         if (pPItem.m_pBitmapState.pSBMN != "")
                         {
                             pNode = "      <SBMN>";
-                            pNode += pPItem.m_pBitmapState.pSBMN;
+                            pNode += SecurityElement.Escape(pPItem.m_pBitmapState.pSBMN);
                             pNode += "</SBMN>";
                             pProdLocTmpSWriter.WriteLine(pNode);
                         }
                         if (pPItem.m_pBitmapState.pSBMO != "")
                         {
                             pNode = "      <SBMO>";
-                            pNode += pPItem.m_pBitmapState.pSBMO;
+                            pNode += SecurityElement.Escape(pPItem.m_pBitmapState.pSBMO);
                             pNode += "</SBMO>";
                             pProdLocTmpSWriter.WriteLine(pNode);
                         }
                         if (pPItem.m_pBitmapState.pSBMD != "")
                         {
                             pNode = "      <SBMD>";
-                            pNode += pPItem.m_pBitmapState.pSBMD;
+                            pNode += SecurityElement.Escape(pPItem.m_pBitmapState.pSBMD);
                             pNode += "</SBMD>";
                             pProdLocTmpSWriter.WriteLine(pNode);
                         }
                         if (pPItem.m_pBitmapState.pSBMDS != "")
                         {
                             pNode = "      <SBMDS>";
-                            pNode += pPItem.m_pBitmapState.pSBMDS;
+                            pNode += SecurityElement.Escape(pPItem.m_pBitmapState.pSBMDS);
                             pNode += "</SBMDS>";
                             pProdLocTmpSWriter.WriteLine(pNode);
                         }
                         if (pPItem.m_pBitmapState.pSBMM != "")
                         {
                             pNode = "      <SBMM>";
-                            pNode += pPItem.m_pBitmapState.pSBMM;
+                            pNode += SecurityElement.Escape(pPItem.m_pBitmapState.pSBMM);
                             pNode += "</SBMM>";
                             pProdLocTmpSWriter.WriteLine(pNode);
                         }
@@ -878,7 +884,7 @@ namespace GalnoTra
                         if (pPItem.m_pPNGState.pSPNGN != "")
                         {
                             pNode = "      <SPNGN>";
-                            pNode += pPItem.m_pPNGState.pSPNGN;
+                            pNode += SecurityElement.Escape(pPItem.m_pPNGState.pSPNGN);
                             pNode += "</SPNGN>";
                             pProdLocTmpSWriter.WriteLine(pNode);
                         }
@@ -888,13 +894,13 @@ namespace GalnoTra
                         foreach (SubProduct pSubItem in pPItem.m_pSubProductList)
                         {
                             pNode = "      <SUBPRODUCT ";
-                            pNode += ("name=\"" + pSubItem.pName + "\" ");
-                            pNode += ("caption=\"" + pSubItem.pCaption + "\">");
+                            pNode += ("name=\"" + SecurityElement.Escape(pSubItem.pName) + "\" ");
+                            pNode += ("caption=\"" + SecurityElement.Escape(pSubItem.pCaption) + "\">");
                             pProdLocTmpSWriter.WriteLine(pNode);
                             // Each sub-product gets exactly one SPNGN line, written even when it
                             // is empty.
                             pNode = "        <SPNGN>";
-                            pNode += pSubItem.pSPNGN;
+                            pNode += SecurityElement.Escape(pSubItem.pSPNGN);
                             pNode += "</SPNGN>";
                             pProdLocTmpSWriter.WriteLine(pNode);
                             pNode = "      </SUBPRODUCT>";
@@ -965,8 +971,9 @@ namespace GalnoTra
                 }
                 catch (Exception)
                 {
-                    // If the replace fails the local Products.xml is deleted.
-                    File.Delete(PRODUCT_PATH + PRODUCTSPACKAGE_FILE);
+                    // If the replace fails the temporary file is deleted and the local
+                    // Products.xml is left as it was.
+                    File.Delete(PRODUCT_PATH + PRODUCTTMP_FILE);
                 }
             }
         }
@@ -1202,7 +1209,7 @@ namespace GalnoTra
                             }
                             catch (Exception)
                             {
-                                File.Delete(pFilesOut[iPf]);
+                                File.Delete(pFilesOut[iPf] + ".tmp");
                             }                           
                             // Only the first local file with a matching language is merged for
                             // each package file.

@@ -54,7 +54,8 @@ namespace GalnoTra.Tests
             WriteDevInfo(mMerger.DEVICEINFO_PATH + "DeviceInfo.xml", "<PluginDevice><Name>Pad</Name><PID>0101</PID>"
                 + "<VID>5426</VID><HomeDirectory>Pad</HomeDirectory><IsVirtualDevice>false</IsVirtualDevice><OverrideDeviceList />"
                 + "<Editions><Edition><Id>1</Id><MenuName>Standard</MenuName></Edition></Editions>"
-                + "<AutomaticInstall>true</AutomaticInstall></PluginDevice>");
+                + "<AutomaticInstall>true</AutomaticInstall><ExternalManifests><ExternalManifest><ManifestName>Drivers</ManifestName>"
+                + "<LocalFiles /></ExternalManifest></ExternalManifests></PluginDevice>");
             string pPad = "<PluginDevice><Name>Pad</Name><PID>0101</PID><VID>5426</VID><HomeDirectory>Pad2</HomeDirectory>"
                 + "<IsVirtualDevice>false</IsVirtualDevice><OverrideDeviceList />"
                 + "<Editions><Edition><Id>1</Id><MenuName>Standard</MenuName></Edition>"
@@ -124,7 +125,7 @@ namespace GalnoTra.Tests
             File.WriteAllLines(mMerger.PRODUCT_PATH + "Products.xml", mLocalProducts);
             File.WriteAllLines(mPackage + "\\UIXml\\Products.xml", new[] {
                 "<PRODUCTS>",
-                "  <PRODUCTBTNDATA name=\"pad\" caption=\"Game Pad\" navigate=\"pad.xml\" inactive_opacity=\"0.7\">",
+                "  <PRODUCTBTNDATA name=\"pad\" caption=\"Game &amp; Pad\" navigate=\"pad.xml\" inactive_opacity=\"0.7\">",
                 "    <SPNGN>pad2.png</SPNGN>",
                 "    <SUBPRODUCT name=\"k_wired\" caption=\"Wired USB\">",
                 "      <SPNGN>wired.png</SPNGN>",
@@ -144,7 +145,7 @@ namespace GalnoTra.Tests
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?>",
                 "<PRODUCTS>",
                 "  <!-- buttons -->",
-                "    <PRODUCTBTNDATA name=\"pad\" caption=\"Game Pad\" navigate=\"pad.xml\" inactive_opacity=\"0.7\">",
+                "    <PRODUCTBTNDATA name=\"pad\" caption=\"Game &amp; Pad\" navigate=\"pad.xml\" inactive_opacity=\"0.7\">",
                 "      <SPNGN>pad2.png</SPNGN>",
                 "      <SUBPRODUCT name=\"k_wired\" caption=\"Wired USB\">",
                 "        <SPNGN>wired.png</SPNGN>",
@@ -177,6 +178,32 @@ namespace GalnoTra.Tests
             mMerger.DoFormatProductsXML(mPackage);
 
             Assert.Equal(mLocalProducts, File.ReadAllLines(mMerger.PRODUCT_PATH + "Products.xml"));
+        }
+
+        [Fact]
+        public void MergesLeaveLocalFilesWhenReplaceFails()
+        {
+            string pDevInfo = mMerger.DEVICEINFO_PATH + "DeviceInfo.xml";
+            string pGerman = mMerger.LANG_LOCAL_PATH + "\\German.txt";
+            WriteDevInfo(pDevInfo, "<PluginDevice><Name>Pad</Name><PID>0101</PID><HomeDirectory>Pad</HomeDirectory></PluginDevice>");
+            WriteDevInfo(mPackage + "\\DeviceInfo.xml", "<PluginDevice><Name>Pad</Name><PID>0101</PID><HomeDirectory>Pad2</HomeDirectory></PluginDevice>");
+            File.WriteAllLines(mMerger.PRODUCT_PATH + "Products.xml", mLocalProducts);
+            File.WriteAllLines(mPackage + "\\UIXml\\Products.xml", mLocalProducts.Select(pLine => pLine.Replace("0.4", "0.9")));
+            WriteLang(pGerman, "German", "k1", "alt");
+            WriteLang(mPackage + "\\lang\\German.txt", "German", "k1", "neu");
+            string pOldDevInfo = File.ReadAllText(pDevInfo);
+            string pOldGerman = File.ReadAllText(pGerman);
+            // A folder in place of each backup file makes File.Replace fail.
+            foreach (string pFile in new[] { pDevInfo, mMerger.PRODUCT_PATH + "Products.xml", pGerman })
+                Directory.CreateDirectory(pFile + ".bak\\x");
+
+            mMerger.DoFormatDevInfoXML(mPackage);
+            mMerger.DoFormatProductsXML(mPackage);
+            mMerger.DoFormatLangFiles(mPackage);
+
+            Assert.Equal(pOldDevInfo, File.ReadAllText(pDevInfo));
+            Assert.Equal(mLocalProducts, File.ReadAllLines(mMerger.PRODUCT_PATH + "Products.xml"));
+            Assert.Equal(pOldGerman, File.ReadAllText(pGerman));
         }
 
         [Fact]
