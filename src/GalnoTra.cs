@@ -286,8 +286,13 @@ namespace GalnoTra
                                         // its local file names.
                                         pDeviceInfo.setExternalManifest(pExtManifest);
 
-                                        pReader.Read();
-                                        pReader.Read();
+                                        // An empty <LocalFiles /> has no end tag, so the reader
+                                        // already stands on </ExternalManifest>.
+                                        if (pReader.Name == "LocalFiles")
+                                        {
+                                            pReader.Read();
+                                            pReader.Read();
+                                        }
                                         pReader.Read();
 
                                     }// </LocalFiles>,  // </ExternalManifest>

@@ -55,13 +55,15 @@ namespace GalnoTra.Tests
                 + "<VID>5426</VID><HomeDirectory>Pad</HomeDirectory><IsVirtualDevice>false</IsVirtualDevice><OverrideDeviceList />"
                 + "<Editions><Edition><Id>1</Id><MenuName>Standard</MenuName></Edition></Editions>"
                 + "<AutomaticInstall>true</AutomaticInstall><ExternalManifests><ExternalManifest><ManifestName>Drivers</ManifestName>"
-                + "<LocalFiles /></ExternalManifest></ExternalManifests></PluginDevice>");
+                + "<LocalFiles><LocalFile><Filename>c.inf</Filename></LocalFile></LocalFiles></ExternalManifest>"
+                + "<ExternalManifest><ManifestName>Tools</ManifestName><LocalFiles /></ExternalManifest></ExternalManifests></PluginDevice>");
             string pPad = "<PluginDevice><Name>Pad</Name><PID>0101</PID><VID>5426</VID><HomeDirectory>Pad2</HomeDirectory>"
                 + "<IsVirtualDevice>false</IsVirtualDevice><OverrideDeviceList />"
                 + "<Editions><Edition><Id>1</Id><MenuName>Standard</MenuName></Edition>"
                 + "<Edition><Id>2</Id><MenuName>Pro</MenuName></Edition></Editions>"
                 + "<SKUs><SKU><Id>7</Id><MenuName>Basic</MenuName></SKU></SKUs><AutomaticInstall>false</AutomaticInstall>"
-                + "<ExternalManifests><ExternalManifest><ManifestName>Drivers</ManifestName><LocalFiles>"
+                + "<ExternalManifests><ExternalManifest><ManifestName>Tools</ManifestName><LocalFiles /></ExternalManifest>"
+                + "<ExternalManifest><ManifestName>Drivers</ManifestName><LocalFiles>"
                 + "<LocalFile><Filename>a.inf</Filename></LocalFile><LocalFile><Filename>b.sys</Filename></LocalFile>"
                 + "</LocalFiles></ExternalManifest></ExternalManifests></PluginDevice>";
             string pMouse = "<PluginDevice><Name>Mouse</Name><PID>0202</PID><VID>5426</VID><HomeDirectory>Mouse</HomeDirectory>"
