@@ -488,13 +488,13 @@ namespace GalnoTra
             bool pResRead;
             // The package's device list is expected directly in the package folder as
             // DeviceInfo.xml.
-            String pencrInvalDevXML = pProduct + "\\" + DEVICEINFOPACKAGE_FILE;
+            String pPackageDevXML = pProduct + "\\" + DEVICEINFOPACKAGE_FILE;
             // just in case
-            if (File.Exists(pencrInvalDevXML) == false)
+            if (File.Exists(pPackageDevXML) == false)
             {
                 return;
             }
-            XmlReader pDevReader = XmlReader.Create(pencrInvalDevXML);
+            XmlReader pDevReader = XmlReader.Create(pPackageDevXML);
             pResRead = xmlDevInfoDeserialization(pDevReader, out pNewDevList);
             pDevReader.Close();
             if (false == pResRead)
@@ -933,12 +933,12 @@ namespace GalnoTra
             List<ProductData> pProductFData = null;
             bool pResRead;
             // The package's button layouts are expected in its UIXml subfolder as Products.xml.
-            String pencrInvalProdXML = pProduct + "\\UIXml\\" + PRODUCTSPACKAGE_FILE;
-            if (File.Exists(pencrInvalProdXML) == false)
+            String pPackageProdXML = pProduct + "\\UIXml\\" + PRODUCTSPACKAGE_FILE;
+            if (File.Exists(pPackageProdXML) == false)
             {
                 return;
             }
-            XmlReader pProdReader = XmlReader.Create(pencrInvalProdXML);
+            XmlReader pProdReader = XmlReader.Create(pPackageProdXML);
             pResRead = xmlProdDataDeserialization(pProdReader, out pProductData);
             pProdReader.Close();
             if (false == pResRead)
@@ -1152,8 +1152,8 @@ namespace GalnoTra
 
             try
             {
-                List<LanguageInfo> pLL = new List<LanguageInfo>();
-                List<LanguageInfo> pNLL = new List<LanguageInfo>();
+                List<LanguageInfo> pPackLangList = new List<LanguageInfo>();
+                List<LanguageInfo> pLocalLangList = new List<LanguageInfo>();
                 LanguageInfo pLPack = null;
                 LanguageInfo pLangInfo = null;
 
@@ -1176,10 +1176,11 @@ namespace GalnoTra
                     pLine = File.ReadAllLines(pFile, Encoding.Unicode);
                     langDeserialization(pLine, out pLPack);
                     pLine = null;
-                    pLL.Add(pLPack);
+                    pPackLangList.Add(pLPack);
                 }
-                // pNLL is filled in the same order as pFilesOut and no entry is skipped here, so
-                // index iPf into pFilesOut names the local file that pNLL_item was read from.
+                // pLocalLangList is filled in the same order as pFilesOut and no entry is skipped
+                // here, so index iPf into pFilesOut names the local file that pLocalLang was read
+                // from.
                 foreach (String tfile in pFilesOut)
                 {
                     if (File.Exists(tfile))
@@ -1187,22 +1188,22 @@ namespace GalnoTra
                         pLine = File.ReadAllLines(tfile, Encoding.Unicode);
                         langDeserialization(pLine, out pLangInfo);
                         pLine = null;
-                        pNLL.Add(pLangInfo);
+                        pLocalLangList.Add(pLangInfo);
                     }
                 }
                 
                 bool pResMerge = false;
-                foreach (LanguageInfo pLL_item in pLL)
+                foreach (LanguageInfo pPackLang in pPackLangList)
                 {
                     // iPf counts the local entries passed so far and must advance in step with the
                     // inner loop to keep that pairing.
                     int iPf = 0;
-                    foreach (LanguageInfo pNLL_item in pNLL)
+                    foreach (LanguageInfo pLocalLang in pLocalLangList)
                     {
-                        if (pLL_item.m_pLanguage == pNLL_item.m_pLanguage)
+                        if (pPackLang.m_pLanguage == pLocalLang.m_pLanguage)
                         {// Merge and write
-                            LanguageInfo pLLMr = langMerge(pLL_item, pNLL_item);
-                            pResMerge = langSerialization(pLLMr, pFilesOut[iPf] + ".tmp");
+                            LanguageInfo pMergedLang = langMerge(pPackLang, pLocalLang);
+                            pResMerge = langSerialization(pMergedLang, pFilesOut[iPf] + ".tmp");
                             if (!pResMerge)
                                 break;
                             try
@@ -1221,8 +1222,8 @@ namespace GalnoTra
                             break;
                         }
                         ++iPf;
-                    }// foreach (LanguageInfo pNLL_item
-                }// foreach (LanguageInfo pLL_item
+                    }// foreach (LanguageInfo pLocalLang
+                }// foreach (LanguageInfo pPackLang
             }
             catch (Exception)
             {
@@ -1242,14 +1243,14 @@ namespace GalnoTra
             bool bRetCopy = true;
             try
             {
-                String[] pDLace = Directory.GetFiles(pSkinPackPath, pSkinFileType);
+                String[] pSkinFiles = Directory.GetFiles(pSkinPackPath, pSkinFileType);
                 // Returns false when the pattern matches no files; the caller ignores the result.
-                if (pDLace.Length == 0)
+                if (pSkinFiles.Length == 0)
                     return false;
                 int iSFilePack = 0;
                 String pDNamePack;
                 String pLocalPack;
-                foreach (String pFilePack in pDLace)
+                foreach (String pFilePack in pSkinFiles)
                 {// src skin package - own skin files paths comparator loop replacing with data retrieved with 
                  // indexof limit with length appending to copyfile
                     iSFilePack = pFilePack.IndexOf(pSkinPackPath) + pSkinPackPath.Length;
@@ -1288,16 +1289,16 @@ namespace GalnoTra
             try
             {
                 // Dir path + "\skins\"
-                String pFileFS = pProduct + "\\" + SKINS_PACKAGE_PATH;
-                if (!Directory.Exists(pFileFS))
+                String pSkinsPackPath = pProduct + "\\" + SKINS_PACKAGE_PATH;
+                if (!Directory.Exists(pSkinsPackPath))
                     return;
                 // Bitmaps, PNG images and cursors are the only skin file types copied.
-                String[] psSKinsType = new string[3] { "*.bmp", "*.png", "*.cur" };
+                String[] pSkinsTypes = new string[3] { "*.bmp", "*.png", "*.cur" };
                 for (int i = 0; i < 3; ++i)
                 {
                     // The three patterns run independently, so no match for one type does not skip
                     // the others.
-                    copySkinFiles(psSKinsType[i], pFileFS);
+                    copySkinFiles(pSkinsTypes[i], pSkinsPackPath);
                 }
             }
             catch (Exception)
@@ -1311,23 +1312,23 @@ namespace GalnoTra
         {
             try
             {
-                GalnoTra rm_Merger = new GalnoTra();
+                GalnoTra pMerger = new GalnoTra();
                 // Only the immediate subfolders of the merger directory are treated as packages;
                 // files lying directly in it are ignored.
-                String[] pPathxy = Directory.GetDirectories(rm_Merger.MERGER_PATH);
+                String[] pPackages = Directory.GetDirectories(pMerger.MERGER_PATH);
                  
                 // Each package folder under the merger directory is processed in turn with the
                 // same four steps, so a later package merges on top of what an earlier one already
                 // wrote to the shared files.
-                for (int j = 0; j < pPathxy.Length; ++j)
+                for (int j = 0; j < pPackages.Length; ++j)
                 {
                         // Device list first, then button layouts, then translation text, then
                         // skins; each step opens and replaces its own target file, so one failing
                         // step does not stop the others for the same package.
-                        rm_Merger.DoFormatDevInfoXML(pPathxy[j]);
-                        rm_Merger.DoFormatProductsXML(pPathxy[j]);
-                        rm_Merger.DoFormatLangFiles(pPathxy[j]);
-                        rm_Merger.DoFormatSkins(pPathxy[j]);
+                        pMerger.DoFormatDevInfoXML(pPackages[j]);
+                        pMerger.DoFormatProductsXML(pPackages[j]);
+                        pMerger.DoFormatLangFiles(pPackages[j]);
+                        pMerger.DoFormatSkins(pPackages[j]);
                 }
             }
             catch (Exception)
