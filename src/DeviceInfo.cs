@@ -176,13 +176,13 @@ namespace GalnoTra
 			if(m_pSKUs.Count != pSKU.Count)
 				return false;
 			
-			// An item with no matching pEditionId, or a differing menu name on a shared id,
+			// An item with no matching pSKUId, or a differing menu name on a shared id,
 			// makes the lists unequal.
 			foreach(SKUs mSKUs in m_pSKUs) {
-				if(!pSKU.Any(sku => sku.pEditionId == mSKUs.pEditionId))
+				if(!pSKU.Any(sku => sku.pSKUId == mSKUs.pSKUId))
 					return false;
 				foreach(SKUs sku in pSKU) {
-					if(mSKUs.pEditionId == sku.pEditionId) {
+					if(mSKUs.pSKUId == sku.pSKUId) {
 						if(mSKUs.pMenuName != sku.pMenuName)
 							return false;
 						break;
@@ -201,18 +201,18 @@ namespace GalnoTra
 			List<SKUs> mSKUDiff = new List<SKUs>();
 			mSKUDiff.AddRange(pSKUs.Except(m_pSKUs).ToArray());
 			
-			IEnumerable<SKUs> edition = m_pSKUs.SelectMany(
+			IEnumerable<SKUs> result = m_pSKUs.SelectMany(
 			a => mSKUDiff, (a, b) => new { a, b })
-				.Where(a => (a.a.pEditionId == a.b.pEditionId))
+				.Where(a => (a.a.pSKUId == a.b.pSKUId))
 					.Select(a => a.a);
 			
-			if(edition.Count() > 0) {
+			if(result.Count() > 0) {
 				Boolean mFlag = false;
 				mSKUDiff.Clear();
 				foreach(SKUs mSKU in m_pSKUs) {
 					mFlag = false;
 					foreach(SKUs sku in pSKUs) {
-						if(mSKU.pEditionId == sku.pEditionId) {
+						if(mSKU.pSKUId == sku.pSKUId) {
 							mFlag = true;
 							break;
 						}
@@ -243,19 +243,19 @@ namespace GalnoTra
 			// This counts every pair whose names differ. With n items per side it is at most n*n.
 			// With n=2 and matching names it yields 2, which does not exceed Count, so the check
 			// passes.
-			IEnumerable<ExternalManifest> edition = m_pExtManifest.SelectMany(
+			IEnumerable<ExternalManifest> differentNames = m_pExtManifest.SelectMany(
 			a => pExtManifest, (a, b) => new { a, b })
                 .Where(a => (a.a.m_pManifestName != a.b.m_pManifestName))
                     .Select(a => a.a);
 
-			if(edition.Count() > m_pExtManifest.Count)
+			if(differentNames.Count() > m_pExtManifest.Count)
 				return mFlag;
 
 			foreach(ExternalManifest mExtManifest in m_pExtManifest) {
-				foreach(ExternalManifest m_ExtManifest in pExtManifest) {
-					if(mExtManifest.m_pManifestName == m_ExtManifest.m_pManifestName) {
+				foreach(ExternalManifest extManifest in pExtManifest) {
+					if(mExtManifest.m_pManifestName == extManifest.m_pManifestName) {
 						mFlag = true;
-						if(mExtManifest.m_pFileNames.Count != m_ExtManifest.m_pFileNames.Count) {
+						if(mExtManifest.m_pFileNames.Count != extManifest.m_pFileNames.Count) {
 							mFlag = false;
 							return mFlag;
 						}
@@ -263,7 +263,7 @@ namespace GalnoTra
 						// With equal counts, every file name must occur as often on both sides, so
 						// {a,a} against {a,b} differs.
 						IEnumerable<String> mDiff = mExtManifest.
-							m_pFileNames.Where(a => mExtManifest.m_pFileNames.Count(b => b == a) != m_ExtManifest.m_pFileNames.Count(b => b == a));
+							m_pFileNames.Where(a => mExtManifest.m_pFileNames.Count(b => b == a) != extManifest.m_pFileNames.Count(b => b == a));
 						if(mDiff.Count() > 0) {
 							mFlag = false;
 							return mFlag;
@@ -285,12 +285,12 @@ namespace GalnoTra
 			List<ExternalManifest> mExtManifestDiff = new List<ExternalManifest>();
 			mExtManifestDiff.AddRange(pExtManifest.Except(m_pExtManifest).ToArray());
 
-			IEnumerable<ExternalManifest> edition = m_pExtManifest.SelectMany(
+			IEnumerable<ExternalManifest> result = m_pExtManifest.SelectMany(
 			a => mExtManifestDiff, (a, b) => new { a, b })
 				.Where(a => (a.a.m_pManifestName == a.b.m_pManifestName))
 					.Select(a => a.a);
 			
-			if(edition.Count() > 0) {
+			if(result.Count() > 0) {
 				Boolean mFlag = false;
 				mExtManifestDiff.Clear();
 				foreach(ExternalManifest mExtManifest in m_pExtManifest) {
@@ -385,7 +385,7 @@ namespace GalnoTra
 		}
 
 		/// <summary>
-		/// The caller's list is stored, not copied, so later merges through replaceSubProdCompare
+		/// The caller's list is stored, not copied, so later merges through replaceSubProdContent
 		/// change the caller's list too.
 		/// </summary>
 		public void setSubProductList(List<SubProduct> pSubProductList){
@@ -451,7 +451,7 @@ namespace GalnoTra
 			return true;
 		}
 
-		public void replaceSubProdCompare(List<SubProduct> pSubProdList){
+		public void replaceSubProdContent(List<SubProduct> pSubProdList){
 			if(pSubProdList.Count == 0) {
 				m_pSubProductList.Clear();
 				return;
@@ -478,19 +478,19 @@ namespace GalnoTra
 			if(subProd.Count() > 0) {
 				Boolean mFlag = false;
 				mSubProdDiff.Clear();
-				foreach(SubProduct mSubProdList in m_pSubProductList) {
+				foreach(SubProduct mSubProduct in m_pSubProductList) {
 					mFlag = false;
 					foreach(SubProduct subProduct in pSubProdList) {
 						// Survivors are the existing sub-products whose name the incoming list
 						// does not hold.
-						if(mSubProdList.pName == subProduct.pName) {
+						if(mSubProduct.pName == subProduct.pName) {
 							mFlag = true;
 							break;
 						}
 					}
 
 					if(!mFlag)
-						mSubProdDiff.Add(mSubProdList);
+						mSubProdDiff.Add(mSubProduct);
 				} 
 
 				m_pSubProductList.Clear();

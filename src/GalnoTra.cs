@@ -213,7 +213,7 @@ namespace GalnoTra
                                             if (pReader.NodeType == XmlNodeType.Text)
                                             {
                                                 if (pCNode == "Id")
-                                                    pSKUs.pEditionId = pReader.Value;
+                                                    pSKUs.pSKUId = pReader.Value;
                                                 else if (pCNode == "MenuName")
                                                     pSKUs.pMenuName = pReader.Value;
 
@@ -386,7 +386,7 @@ namespace GalnoTra
                     foreach (SKUs pSKUs in pDevInfo.m_pSKUs)
                     {
                         pXmlWriter.WriteStartElement("SKU");
-                        pXmlWriter.WriteElementString("Id", pSKUs.pEditionId);
+                        pXmlWriter.WriteElementString("Id", pSKUs.pSKUId);
                         pXmlWriter.WriteElementString("MenuName", pSKUs.pMenuName);
                         pXmlWriter.WriteEndElement();
                     }
@@ -737,7 +737,7 @@ namespace GalnoTra
                                 pPll.replacePNGContent(pPlp);
                             if (pPlp.detailedSubProdCompare(pPll.m_pSubProductList))
                                 break;
-                            pPll.replaceSubProdCompare(pPlp.m_pSubProductList);                        
+                            pPll.replaceSubProdContent(pPlp.m_pSubProductList);                        
                             break;
                         }
                         // For bitmap products only the bitmap state is replaced; sub-products are
@@ -1348,7 +1348,7 @@ namespace GalnoTra
 
     public struct SKUs
     {
-        public String pEditionId;
+        public String pSKUId;
         public String pMenuName;
     };
     #endregion

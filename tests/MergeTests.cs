@@ -84,7 +84,7 @@ namespace GalnoTra.Tests
             foreach (string pId in pEditionIds)
                 pDevice.setEditions(new Editions { pEditionId = pId, pMenuName = "Edition " + pId });
             foreach (string pId in pSkuIds)
-                pDevice.setSKUs(new SKUs { pEditionId = pId, pMenuName = "SKU " + pId });
+                pDevice.setSKUs(new SKUs { pSKUId = pId, pMenuName = "SKU " + pId });
             return pDevice;
         }
 
