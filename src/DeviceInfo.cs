@@ -238,7 +238,7 @@ namespace GalnoTra
 				return true;
 
 			if(m_pExtManifest.Count != pExtManifest.Count)
-				return mFlag;
+				return false;
 
 			// This counts every pair whose names differ. With n items per side it is at most n*n.
 			// With n=2 and matching names it yields 2, which does not exceed Count, so the check
@@ -249,15 +249,14 @@ namespace GalnoTra
                     .Select(a => a.a);
 
 			if(differentNames.Count() > m_pExtManifest.Count)
-				return mFlag;
+				return false;
 
 			foreach(ExternalManifest mExtManifest in m_pExtManifest) {
 				foreach(ExternalManifest extManifest in pExtManifest) {
 					if(mExtManifest.m_pManifestName == extManifest.m_pManifestName) {
 						mFlag = true;
 						if(mExtManifest.m_pFileNames.Count != extManifest.m_pFileNames.Count) {
-							mFlag = false;
-							return mFlag;
+							return false;
 						}
 						
 						// With equal counts, every file name must occur as often on both sides, so
@@ -265,8 +264,7 @@ namespace GalnoTra
 						IEnumerable<String> mDiff = mExtManifest.
 							m_pFileNames.Where(a => mExtManifest.m_pFileNames.Count(b => b == a) != extManifest.m_pFileNames.Count(b => b == a));
 						if(mDiff.Count() > 0) {
-							mFlag = false;
-							return mFlag;
+							return false;
 						}
 					}
 				}

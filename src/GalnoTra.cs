@@ -1117,11 +1117,9 @@ namespace GalnoTra
                 // Room for two lines per pair, one key and one value.
                 string[] pLangs = new string[pLangInfoLocal.m_pLangs.Count * 2];
                 String[] pEOF = new string[] { "END OF FILE", "+++++++++++++++++++++++" };
-                FileStream pLangFile;
                 // Creating and closing the file first truncates any leftover temporary file so the
                 // appends below start from empty.
-                pLangFile = File.Create(pLangTempFile);
-                pLangFile.Close();
+                File.Create(pLangTempFile).Close();
                 // Unicode encoding matches File.ReadAllLines(..., Encoding.Unicode) used when the
                 // files are read back.
                 File.AppendAllLines(pLangTempFile, pFileDetail, Encoding.Unicode);
@@ -1175,7 +1173,6 @@ namespace GalnoTra
                 {
                     pLine = File.ReadAllLines(pFile, Encoding.Unicode);
                     langDeserialization(pLine, out pLPack);
-                    pLine = null;
                     pPackLangList.Add(pLPack);
                 }
                 // pLocalLangList is filled in the same order as pFilesOut and no entry is skipped
@@ -1187,7 +1184,6 @@ namespace GalnoTra
                     {
                         pLine = File.ReadAllLines(tfile, Encoding.Unicode);
                         langDeserialization(pLine, out pLangInfo);
-                        pLine = null;
                         pLocalLangList.Add(pLangInfo);
                     }
                 }
@@ -1293,8 +1289,8 @@ namespace GalnoTra
                 if (!Directory.Exists(pSkinsPackPath))
                     return;
                 // Bitmaps, PNG images and cursors are the only skin file types copied.
-                String[] pSkinsTypes = new string[3] { "*.bmp", "*.png", "*.cur" };
-                for (int i = 0; i < 3; ++i)
+                String[] pSkinsTypes = new string[] { "*.bmp", "*.png", "*.cur" };
+                for (int i = 0; i < pSkinsTypes.Length; ++i)
                 {
                     // The three patterns run independently, so no match for one type does not skip
                     // the others.
