@@ -81,7 +81,7 @@ namespace GalnoTra
         }
         #endregion
 
-        #region  << DeviceInfoXml Deserialization Serialization functor is > XmlDeviceInfoDeserialization, XmlDeviceInfoSerialization >>
+        #region  << DeviceInfoXml Deserialization Serialization functor is > xmlDevInfoDeserialization, xmlDevInfoSerialization >>
         /// <summary>
         /// upon reading the DeviceInfo.xml residing at a specific config location, 
         /// the deserialization of the data is sent in a list container to the caller 
@@ -544,7 +544,7 @@ namespace GalnoTra
         }
         #endregion
 
-        #region << ProductXML Serialization Deserialization funtcor is > isxmlProdDataDeserialization, xmlProdDataSerialization  >>
+        #region << ProductXML Serialization Deserialization functor is > xmlProdDataDeserialization, xmlProdDataSerialization  >>
 
         /// <summary>
         /// upon the configurator page launch, settings->Data for copying the graphic data, format(png/bitmap), frames is deserialized and
@@ -1334,8 +1334,8 @@ namespace GalnoTra
         }
         #endregion
     }
-    #region << external references structs, classess >>
-    #region << struct Devce Info Editions, SKUs, ExtManifest > Editions, SKUs >>
+    #region << external references structs, classes >>
+    #region << struct Device Info Editions, SKUs, ExtManifest > Editions, SKUs >>
     public struct Editions
     {
         public String pEditionId;
